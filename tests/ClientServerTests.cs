@@ -1,4 +1,3 @@
-using BelmeRex.API;
 using BelmeRex.API.DTO;
 using MilaLia.Core.Shared;
 using System;

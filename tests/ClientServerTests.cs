@@ -10,10 +10,15 @@ using Xunit;
 
 namespace BelmeRex.API.Tests
 {
-    public class ClientServerTests
+    public class ClientServerTests : IDisposable
     {
         static readonly AppItem App3 = (AppItem)3;
         readonly String Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
 
         Server Watched(String fileName)
         {

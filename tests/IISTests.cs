@@ -9,7 +9,7 @@ namespace BelmeRex.API.Tests
     /// <summary>
     /// Runs src/IIS against the appcmd stand-in, whose configuration file APPCMD_CONFIG names.
     /// </summary>
-    public class IISTests
+    public class IISTests : IDisposable
     {
         readonly String Config = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".config");
 
@@ -24,6 +24,11 @@ namespace BelmeRex.API.Tests
                 "APPPOOL \"AdminPool\" (MgdVersion:v4.0,MgdMode:Classic,state:Started,autoStart:true)",
             });
             Environment.SetEnvironmentVariable("APPCMD_CONFIG", Config);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(Config);
         }
 
         String PoolLine(String pool)

@@ -17,6 +17,8 @@ namespace BelmeRex.API.Tests
         {
             File.WriteAllLines(Config, new[]
             {
+                "APP \"Default Web Site/\" (applicationPool:DefaultAppPool)",
+                "VDIR \"Default Web Site/\" (physicalPath:/srv/www (x86))",
                 "APP \"Default Web Site/shop\" (applicationPool:ShopPool)",
                 "VDIR \"Default Web Site/shop/\" (physicalPath:/srv/shop)",
                 "APP \"Default Web Site/shop/admin\" (applicationPool:AdminPool)",
@@ -41,6 +43,13 @@ namespace BelmeRex.API.Tests
         {
             var app = App.Find("/srv/shop/admin/css");
             Assert.Equal(new[] { "Default Web Site/shop/admin", "AdminPool", "Default Web Site/shop/admin/", "/srv/shop/admin" }, new[] { app.Name, app.AppPoolName, app.VdName, app.Path });
+        }
+
+        [Fact]
+        public void Find_RootApp_KeepsParenthesesInItsPath()
+        {
+            var app = App.Find("/srv/www (x86)/css");
+            Assert.Equal(new[] { "Default Web Site/", "DefaultAppPool", "Default Web Site/", "/srv/www (x86)" }, new[] { app.Name, app.AppPoolName, app.VdName, app.Path });
         }
 
         [Fact]

@@ -20,9 +20,10 @@ namespace BelmeRex.API.IIS
             }
             private VDir(String appcmdOutputLine)
             {
-                // Turns a line like VDIR "Site/app/" (physicalPath:C:\x) into the name and path.
+                // Turns a line like VDIR "Site/app/" (physicalPath:C:\x) into the name and path;
+                // only the closing parenthesis is dropped, as names and paths may hold others.
                 // Any other shape leaves both null.
-                string[] vdir = appcmdOutputLine.Replace("VDIR \"", "").Replace(" (physicalPath:", "").Replace(")", "").Split('"');
+                string[] vdir = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("VDIR \"", "").Replace(" (physicalPath:", "").Split('"');
                 if (vdir.Length != 2)
                 {
                     return;
@@ -41,7 +42,7 @@ namespace BelmeRex.API.IIS
         {
             // Same parsing for APP "Site/app" (applicationPool:Pool); other shapes leave Name and
             // AppPoolName null.
-            string[] chnk = appcmdOutputLine.Replace("APP \"", "").Replace(" (applicationPool:", "").Replace(")", "").Split('"');
+            string[] chnk = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("APP \"", "").Replace(" (applicationPool:", "").Split('"');
             if (chnk.Length != 2) return;
             this.Name = chnk.First();
             this.AppPoolName = chnk.Last();
@@ -61,7 +62,7 @@ namespace BelmeRex.API.IIS
             if (vdir == null) return null;
 
             var app = GetAll_MissingPath()
-                .Where(a => a.Name + "/" == vdir.Name)
+                .Where(a => a.Name?.TrimEnd('/') + "/" == vdir.Name)
                 .FirstOrDefault();
             if (app == null) return null;
 

@@ -23,13 +23,13 @@ namespace BelmeRex.API.IIS
                 // Turns a line like VDIR "Site/app/" (physicalPath:C:\x) into the name and path;
                 // only the closing parenthesis is dropped, as names and paths may hold others.
                 // Any other shape leaves both null.
-                string[] vdir = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("VDIR \"", "").Replace(" (physicalPath:", "").Split('"');
-                if (vdir.Length != 2)
+                string[] parts = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("VDIR \"", "").Replace(" (physicalPath:", "").Split('"');
+                if (parts.Length != 2)
                 {
                     return;
                 }
-                this.Name = vdir.First();
-                this.Path = vdir.Last();
+                this.Name = parts.First();
+                this.Path = parts.Last();
             }
         }
 
@@ -42,10 +42,10 @@ namespace BelmeRex.API.IIS
         {
             // Same parsing for APP "Site/app" (applicationPool:Pool); other shapes leave Name and
             // AppPoolName null.
-            string[] chnk = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("APP \"", "").Replace(" (applicationPool:", "").Split('"');
-            if (chnk.Length != 2) return;
-            this.Name = chnk.First();
-            this.AppPoolName = chnk.Last();
+            string[] parts = appcmdOutputLine.Remove(appcmdOutputLine.Length - 1).Replace("APP \"", "").Replace(" (applicationPool:", "").Split('"');
+            if (parts.Length != 2) return;
+            this.Name = parts.First();
+            this.AppPoolName = parts.Last();
         }
 
         /// <summary>

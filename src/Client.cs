@@ -123,9 +123,7 @@ namespace BelmeRex.API
             }
             foreach (var xml in doc.Root.Elements())
             {
-                var attrs = xml.Attributes("value");
-
-                if (attrs.Any() && xml.Elements("Assembly").Any())
+                if (xml.Attributes("value").Any() && xml.Elements("Assembly").Any())
                 {
                     if (xml.Attribute("value").Value != appid)
                         continue;

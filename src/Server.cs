@@ -112,8 +112,7 @@ namespace BelmeRex.API
             }
 
             // Read errors here propagate to the caller, unlike GetSchoolData.
-            var result = System.IO.File.ReadAllText(FILE_FullPath);
-            return GetApp(result.As<int>());
+            return GetApp(System.IO.File.ReadAllText(FILE_FullPath).As<int>());
         }
 
         public AppItem? GetAppVersionToRefresh()
@@ -122,8 +121,7 @@ namespace BelmeRex.API
             {
                 return null;
             }
-            var result = System.IO.File.ReadAllText(FILE_FullPath);
-            return GetApp(result.As<int>());
+            return GetApp(System.IO.File.ReadAllText(FILE_FullPath).As<int>());
         }
     }
 }

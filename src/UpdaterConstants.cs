@@ -1,5 +1,3 @@
-using MilaLia.Core.Extensions;
-using MilaLia.Core.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
